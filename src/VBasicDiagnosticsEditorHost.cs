@@ -180,6 +180,7 @@ namespace Vector.CANalyzer.BasicDiagnosticsEditor
                 {
                     // dispose managed resources
                     HelpRequested -= OnHelpRequested;
+                    ParentChanged -= OnParentChanged;
                     // Removal with a new delegate works because delegates over the same target and
                     // method compare equal. The OnCommit subscription is not removed here.
                     mBasicDiagnosticsEditor.OnDirtyFlagChanged -= new Editor.OnDirtyFlagChangedHandler(OnDirtyFlagChanged);

@@ -26,6 +26,20 @@ namespace Vector.CANalyzer.BasicDiagnosticsEditor
 
         [NonSerialized]
         private IBasicDiagnosticsEditorCallbacks mCANoeInterface;
+
+        [NonSerialized]
+        private ISite mSite;
+
+        /// <summary>
+        /// Raised when Dispose has run.
+        /// </summary>
+        public event EventHandler Disposed;
+
+        public ISite Site
+        {
+            get { return mSite; }
+            set { mSite = value; }
+        }
         
         /// <summary>
         /// Each read runs Initialize, which does the setup only on its first call.
@@ -59,6 +73,11 @@ namespace Vector.CANalyzer.BasicDiagnosticsEditor
             {
                 // CANoeLib takes care of disposing of the configuration so no need to dispose here
                 mApplication.Configuration.CommitPendingActions -= new EventHandler(Configuration_CommitPendingActions);
+            }
+
+            if (Disposed != null)
+            {
+                Disposed(this, EventArgs.Empty);
             }
         }
 
