@@ -154,9 +154,10 @@ namespace BasicDiagnosticsEditor.Tests
             mWrapper.CommitData();
             mWrapper.SetCallbackInterface(mHost);
             Edit("Brake", "<ecu>2</ecu>");
+            Edit("Engine", "<ecu>3</ecu>");
             mWrapper.CommitData();
-            Assert.Equal(new[] { "SetModified", "SetModified", "ChangesCommitted Brake" }, mHost.Calls);
-            Assert.Equal("<ecu>1</ecu>", mWrapper.GetDatabase("Engine"));
+            Assert.Equal(new[] { "SetModified", "SetModified", "ChangesCommitted Brake,Engine" }, mHost.Calls);
+            Assert.Equal("<ecu>3</ecu>", mWrapper.GetDatabase("Engine"));
             Assert.Equal("<ecu>2</ecu>", mWrapper.GetDatabase("Brake"));
         }
 
