@@ -29,9 +29,9 @@ namespace BasicDiagnosticsEditor.Example
             {
                 try
                 {
-                    string xmlData = File.ReadAllText(path);
-                    mEcuNames.Add(Path.GetFileNameWithoutExtension(path));
-                    mWrapper.SetDatabase(mEcuNames[mEcuNames.Count - 1], xmlData);
+                    string ecuName = Path.GetFileNameWithoutExtension(path);
+                    mWrapper.SetDatabase(ecuName, File.ReadAllText(path));
+                    mEcuNames.Add(ecuName);
                 }
                 catch (Exception e)
                 {

@@ -95,7 +95,6 @@ namespace BDEditor
                 mChangedEcus.Remove(ecuName);
                 if (ecuName == mEditedEcu)
                 {
-                    mPending = false;
                     ShowDatabase(null);
                 }
                 mEcuList.Items.Remove(ecuName);
