@@ -159,15 +159,16 @@ namespace Vector.CANalyzer.BasicDiagnosticsEditor
             mCANoeInterface = null;
             mHostControl = new VBasicDiagnosticsEditorHost(this);
 
-            // Any failure here is swallowed; mApplication may then be null or unsubscribed, and
-            // SetDirty or ShowHelp would then throw.
+            // A wrapper without its application can't mark changes or show help, so a failure here
+            // fails the load instead of leaving mApplication null or unsubscribed.
             try
             {
                 mApplication = (IApplication)info.GetValue("Application", typeof(IApplication));
                 mApplication.Configuration.CommitPendingActions += new EventHandler(Configuration_CommitPendingActions);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                throw new SerializationException("The application could not be restored.", e);
             }
         }
 
